@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using MIVETRO.Log;
+using MIVETRO.Data;
+
+namespace MIVETRO.Web
+{
+    /// <summary>
+    /// Reads and writes appSettings. Writes go to the running application's config file on disk.
+    /// </summary>
+    public static class WebConfig
+    {
+        internal static string get(string name)
+        {
+            try
+            {
+                // A missing key returns null, not empty; the catch only handles configuration load
+                // errors.
+                return ConfigurationManager.AppSettings[name];
+            }
+            catch
+            {
+                return String.Empty;
+            }
+        }
+
+        internal static void set(string name, string value)
+        {
+            try
+            {
+                if (String.IsNullOrEmpty(name)) { return; }
+                ChangeConfiguration(name, value);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Only int, bool and string-like types are handled. An int that fails to parse returns
+        /// default(T) (0), not defaultValue; defaultValue is used only when an exception is thrown.
+        /// </summary>
+        public static T GetValue<T>(string keyname, T defaultValue)
+        {
+            try
+            {
+                string pvalue = get(keyname);
+                Type dataType = typeof(T);
+                if (dataType == typeof(Int32))
+                {
+                    int result;
+                    if (int.TryParse(pvalue, out result))
+                    {
+                        return (T)(object)result;
+                    }
+                }
+                else if (dataType == typeof(Boolean))
+                {
+                    // Only the exact text "1" is true; "true", null or anything else is false.
+                    return (T)(object)(pvalue == "1");
+                }
+                else
+                {
+                    // For a type that is neither int, bool nor string, this cast throws and falls
+                    // back to defaultValue.
+                    return (T)(object)pvalue;
+                }
+
+                return default(T);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(LogType.FILE, null, ex.Message, false, true, false);
+                return defaultValue;
+            }
+        }
+
+        public static void SetValue<T>(string keyname, T keyValue)
+        {
+            if (String.IsNullOrEmpty(keyname)) { return; }
+            set(keyname, MIVETRO.Data.Utils.ToString(keyValue));
+        }
+
+        /// <summary>
+        /// change app setting dynamically
+        /// </summary>
+        private static void ChangeConfiguration(string name, string value)
+        {
+            if (String.IsNullOrEmpty(name)) { return; }
+
+            try
+            {
+                // The file is the current AppDomain's config (web.config under ASP.NET), so saving
+                // it can restart a web application.
+                string appFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+                ExeConfigurationFileMap map = new ExeConfigurationFileMap();
+                //Set the configFile location for the ExeConfigurationFileMap instance
+                map.ExeConfigFilename = appFile;
+                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+                AppSettingsSection appSection = (AppSettingsSection)config.GetSection("appSettings");
+                // Remove then Add replaces an existing key and creates a missing one.
+                appSection.Settings.Remove(name);
+                appSection.Settings.Add(name, value);
+                config.Save();
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(LogType.FILE, "ChangeConfiguration", ex.Message, false, true, false);
+                throw ex;
+            }
+        }
+    }
+}

@@ -16,8 +16,12 @@ namespace MIVETRO.Web
             try
             {
                 // A missing key returns null, not empty; the catch only handles configuration load
-                // errors.
-                return ConfigurationManager.AppSettings[name];
+                // errors. The file that ChangeConfiguration saves is read, since the cached
+                // AppSettings would not show a saved value.
+                ExeConfigurationFileMap map = new ExeConfigurationFileMap();
+                map.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+                KeyValueConfigurationElement setting = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings[name];
+                return setting == null ? null : setting.Value;
             }
             catch
             {

@@ -443,7 +443,7 @@ namespace MIVETRO.Web.Download
         /// <param name="localUrl">本地目录</param>
         public static void DownloadFile(string remoteUrl, string localUrl, bool compareFileSize, CompareFileSize compareFileSizeHandler, SameFileNameOption sameFileNameOption, string userId, string pwd)
         {
-            // The download goes to localUrl unless the Add option picks a numbered name.
+            // The download goes to localUrl unless the AutoReName option picks a numbered name.
             string newDestPath = localUrl;
             //基本验证
             webClient.Credentials = null;
@@ -467,7 +467,7 @@ namespace MIVETRO.Web.Download
                 // With Leave, an existing file is kept and nothing is downloaded.
                 return;
             }
-            if ((exist && sameFileNameOption == SameFileNameOption.Add))
+            if ((exist && sameFileNameOption == SameFileNameOption.AutoReName))
             {
                 string downLoadDirectory = System.IO.Path.GetDirectoryName(localUrl);//文件下载目录
                 string localfilePrefix = Path.GetFileNameWithoutExtension(localUrl);

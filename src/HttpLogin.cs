@@ -100,6 +100,7 @@ namespace MIVETRO.Web{
                   }
               }
           }
+          myWebResponse.Close();
           return myCookieContainer;
       }
 
@@ -133,6 +134,7 @@ namespace MIVETRO.Web{
               StreamReader streamReader = new StreamReader(myWebResponse.GetResponseStream(), System.Text.Encoding.UTF8);
 
               string destString = streamReader.ReadToEnd();
+              myWebResponse.Close();
 
               return destString;
           }
@@ -275,6 +277,7 @@ namespace MIVETRO.Web{
               // Any failure in GetResponse is swallowed, and the container is returned whatever
               // the login outcome.
               rsp.Cookies = cc.GetCookies(webRequest.RequestUri);
+              rsp.Close();
 
           }
           catch (Exception ex)

@@ -574,6 +574,8 @@ namespace MIVETRO.Web.Download
                 stream.Close();
             }
 
+            // Without a container the framework parses no Set-Cookie into Cookies.
+            login_request.CookieContainer = new CookieContainer();
             HttpWebResponse login_response = login_request.GetResponse() as HttpWebResponse;
             requireCookeis = login_response.Cookies;
             login_response.Close();
@@ -615,6 +617,7 @@ namespace MIVETRO.Web.Download
                 return null;
             }
             cookieLogin.Add(crsp.Cookies);
+            crsp.Close();
             return cookieLogin;
         }
 
@@ -707,6 +710,15 @@ namespace MIVETRO.Web.Download
                 try
                 {
                     response = req.GetResponse().GetResponseStream();
+                    MemoryStream ms = new MemoryStream();
+                    int count = response.Read(buff, 0, buff.Length);
+                    while (count > 0)
+                    {
+                        ms.Write(buff, 0, count);
+                        count = response.Read(buff, 0, buff.Length);
+                    }
+                    response.Close();
+                    return ms.ToArray();
                 }
                 catch (Exception ex)
                 {

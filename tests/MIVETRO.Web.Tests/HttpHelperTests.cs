@@ -35,5 +35,14 @@ namespace MIVETRO.Web.Tests
             Assert.Equal(0, empty.Tables[0].Columns.Count);
             Assert.Equal(0, HttpHelper.ToDataTable("<p>none</p>").Rows.Count);
         }
+
+        [Fact]
+        public void TextHelpers_EncodeDecodeAndStripTags()
+        {
+            Assert.Equal("a+b%d6%d0", HttpHelper.FormatUrlCode("a b中", System.Text.Encoding.GetEncoding("GBK")));
+            Assert.Equal("<b>Tom & \"Jerry\"</b>", HttpHelper.HtmlDecode("&lt;b&gt;Tom &amp; &quot;Jerry&quot;&lt;/b&gt;"));
+            Assert.Null(HttpHelper.HtmlDecode(null));
+            Assert.Equal("\r\nTitle\r\nA & B", HttpHelper.RemoveHtmlTags("<h1 class=\"x\">Title</h1><p>A &amp; B</p>"));
+        }
     }
 }

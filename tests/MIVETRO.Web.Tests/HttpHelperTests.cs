@@ -32,8 +32,8 @@ namespace MIVETRO.Web.Tests
 
             DataSet empty = HttpHelper.ToDataSet(System.DateTime.Now, "<p>no table here</p>");
             Assert.Single(empty.Tables);
-            Assert.Equal(0, empty.Tables[0].Columns.Count);
-            Assert.Equal(0, HttpHelper.ToDataTable("<p>none</p>").Rows.Count);
+            Assert.Empty(empty.Tables[0].Columns);
+            Assert.Empty(HttpHelper.ToDataTable("<p>none</p>").Rows);
         }
 
         [Fact]

@@ -71,8 +71,6 @@ namespace MIVETRO.Web.Download
         internal static string DownWebContent_<T, U>(REQMethod method, string url, T pars, U cookies, string host, string referer, Encoding encoding, out CookieCollection responseCookies, int times, ref DateTime? preDataTime, int interval)
         {
             responseCookies = null;
-            //生成HttpPost
-            HttpWebRequest request = HttpWebHelper.CreateHttpWebRequest(method, url, pars, cookies, host, referer);
             #region  次数处理
             // Attempts are clamped to 1..10. For example, times = 0 gives one attempt and times =
             // 25 gives ten.
@@ -107,6 +105,9 @@ namespace MIVETRO.Web.Download
                     // keep the same variable across calls for the spacing to hold.
                     preDataTime = System.DateTime.Now;
                     #endregion
+                    // A sent request cannot be sent again, so each attempt builds its own.
+                    //生成HttpPost
+                    HttpWebRequest request = HttpWebHelper.CreateHttpWebRequest(method, url, pars, cookies, host, referer);
                     // Any result ends the loop, null included. Only an exception leads to another
                     // attempt.
                     return DownloadString(request, encoding, pars, out responseCookies);
@@ -223,6 +224,7 @@ namespace MIVETRO.Web.Download
                 if ((e.Response as HttpWebResponse).StatusCode == HttpStatusCode.NotModified)
                 {
                     isChanged = false;
+                    e.Response.Close();
                 }
                 else
                 {
@@ -411,11 +413,6 @@ namespace MIVETRO.Web.Download
         #endregion
 
         #endregion
-        /// <summary>
-        /// One WebClient is shared by every DownloadFile call, so its Credentials are reset at the
-        /// start of each call.
-        /// </summary>
-        private static readonly WebClient webClient = new WebClient();
         #region 下载文件
         /// <summary>
         /// 下载文件（支持：自动创建目录，重复文件增加“（n)”后缀）
@@ -445,6 +442,8 @@ namespace MIVETRO.Web.Download
         {
             // The download goes to localUrl unless the AutoReName option picks a numbered name.
             string newDestPath = localUrl;
+            // Each call has its own WebClient, so concurrent calls keep their own credentials.
+            WebClient webClient = new WebClient();
             //基本验证
             webClient.Credentials = null;
             // Credentials are used only when both the user and the password are non-empty.
@@ -475,13 +474,13 @@ namespace MIVETRO.Web.Download
                 // Counts files matching prefix*extension, including the original, earlier numbered
                 // copies and any other name that starts with the prefix. For example, with a.txt
                 // alone the count is 1, giving a(1).txt; with a.txt and a(1).txt it is 2, giving
-                // a(2).txt.
+                // a(2).txt. A numbered name that already exists is skipped for the next number.
                 int sameFileNum = Directory.GetFiles(downLoadDirectory, localfilePrefix + "*" + localfileExtension, SearchOption.TopDirectoryOnly).Length;
-                if (sameFileNum > 0)
+                while (sameFileNum > 0 && File.Exists(newDestPath))
                 {
                     // The path is joined with a backslash. Any other option value falls through to
                     // overwrite localUrl.
-                    newDestPath = $"{downLoadDirectory}\\{localfilePrefix}({sameFileNum}){localfileExtension}";//重名文件
+                    newDestPath = $"{downLoadDirectory}\\{localfilePrefix}({sameFileNum++}){localfileExtension}";//重名文件
                 }
             }
             try
@@ -492,6 +491,10 @@ namespace MIVETRO.Web.Download
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                webClient.Dispose();
             }
         }
 

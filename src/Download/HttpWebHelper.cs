@@ -60,10 +60,11 @@ namespace MIVETRO.Web.Download
                     int index = text.ToLower().IndexOf("charset=");
                     if (index != -1)
                     {
-                        // Ends at the first quote after the marker. The quote is included in the
+                        // Ends at the first quote after the marker's first character, so a quote
+                        // opening the value is passed over. The quotes are included in the
                         // substring and then trimmed off. For content="text/html; charset=gb2312"
-                        // this gives "gb2312".
-                        int i = text.IndexOfAny(new char[] { '\'', '"' }, index);
+                        // and for charset="gb2312" this gives "gb2312".
+                        int i = text.IndexOfAny(new char[] { '\'', '"' }, Math.Min(index + 9, text.Length));
                         if (i != -1)
                         {
                             int j = index + 8;
@@ -395,6 +396,7 @@ namespace MIVETRO.Web.Download
                     // A 404 returns null instead of throwing, so callers must check for null.
                     if (errorResponse != null && errorResponse.StatusCode == HttpStatusCode.NotFound)
                     {
+                        errorResponse.Close();
                         return null;
                     }
                     throw ex;
@@ -470,23 +472,22 @@ namespace MIVETRO.Web.Download
                 }
             }
             Cookie c = new Cookie();
-            // Every branch ends in break, so only the first key the Hashtable enumerates is
-            // applied. Hashtable order does not follow the input.
+            // Every key is applied, so a path, expires or domain key does not hide the name/value
+            // pair beside it. Hashtable order does not follow the input, so of two pairs the last
+            // enumerated one wins.
             foreach (object ok in ht.Keys)
             {
                 if (ok.ToString() == "path")
                 {
                     c.Path = ht[ok].ToString();
-                    break;
                 }
                 else if (ok.ToString() == "expires")
                 {
-                    break;
+                    continue;
                 }
                 else if (ok.ToString() == "domain")
                 {
                     c.Domain = ht[ok].ToString();
-                    break;
                 }
                 else
                 {
@@ -507,7 +508,6 @@ namespace MIVETRO.Web.Download
                     c.Name = str;
                     // Commas are escaped to %2C so the cookie value holds no raw comma.
                     c.Value = ht[ok].ToString().Replace(",", "%2C");
-                    break;
                 }
             }
             if (c.Name == "")
@@ -566,6 +566,7 @@ namespace MIVETRO.Web.Download
             {
                 login_request = HttpWebHelper.CreateHttpWebRequest<object, object>(REQMethod.Post, loginUrl, null, null, null, null);
                 login_request.AllowAutoRedirect = true;
+                login_request.ContentType = "application/x-www-form-urlencoded";
                 byte[] data = Encoding.ASCII.GetBytes(sb.ToString());
                 // Set before GetRequestStream, for the same reason as in GetWebResponse.
                 login_request.ContentLength = data.Length;
@@ -654,6 +655,8 @@ namespace MIVETRO.Web.Download
             // Several Set-Cookie headers come back joined by commas, which is the form
             // GetCookieFromString splits.
             string cookieHeader = res.Headers["Set-Cookie"];
+            sr.Close();
+            res.Close();
 
             return cookieHeader;
         }

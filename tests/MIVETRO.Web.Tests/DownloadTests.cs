@@ -60,7 +60,12 @@ namespace MIVETRO.Web.Tests
         [Fact]
         public void DownWebContent_SendsParametersCookiesHostAndReferer()
         {
-            using (TestServer server = new TestServer(Echo))
+            int flaky = 0;
+            using (TestServer server = new TestServer(c =>
+            {
+                if (c.Request.Url.AbsolutePath == "/flaky" && flaky++ == 0) c.Response.StatusCode = 500;
+                else Echo(c);
+            }))
             {
                 string host = new Uri(server.Url).Authority;
                 CookieCollection responseCookies;
@@ -78,6 +83,10 @@ namespace MIVETRO.Web.Tests
                 string kept = DownloadHelper.DownWebContent(REQMethod.Post, server.Url, "x=1", container, host, null, Encoding.UTF8, out responseCookies);
                 Assert.Equal("POST||x=1|sid=c|" + host + "|", kept);
                 Assert.Equal("9", container.GetCookies(new Uri(server.Url))["tok"].Value);
+
+                DateTime? previous = null;
+                string retried = DownloadHelper.DownWebContentByPost_(server.Url + "flaky", "r=1", "", null, null, Encoding.UTF8, out responseCookies, 3, ref previous, 0);
+                Assert.Equal("POST||r=1||" + host + "|", retried);
             }
         }
 

@@ -11,6 +11,7 @@ namespace MIVETRO.Web.Tests
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly TestServer server;
+        private readonly System.Threading.ManualResetEvent slowStarted = new System.Threading.ManualResetEvent(false);
 
         public FileDownloadTests()
         {
@@ -18,6 +19,7 @@ namespace MIVETRO.Web.Tests
             server = new TestServer(c =>
             {
                 string path = c.Request.Url.AbsolutePath;
+                if (path == "/slow") { slowStarted.Set(); System.Threading.Thread.Sleep(500); }
                 if (path == "/missing") c.Response.StatusCode = 404;
                 else if (path == "/private" && c.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("ann:pw")))
                 {
@@ -79,6 +81,10 @@ namespace MIVETRO.Web.Tests
             Assert.Equal("old", File.ReadAllText(path));
             Assert.Equal("body of /first", File.ReadAllText(Local("a(1).txt")));
             Assert.Equal("body of /second", File.ReadAllText(Local("a(2).txt")));
+            File.Delete(Local("a(1).txt"));
+            DownloadHelper.DownloadFile(server.Url + "third", path, SameFileNameOption.AutoReName);
+            Assert.Equal("body of /second", File.ReadAllText(Local("a(2).txt")));
+            Assert.Equal("body of /third", File.ReadAllText(Local("a(3).txt")));
 
             DownloadHelper.DownloadFile(server.Url + "new", path, true, (remote, local) => false, SameFileNameOption.Leave, null, null);
             Assert.Equal("body of /new", File.ReadAllText(path));
@@ -88,12 +94,19 @@ namespace MIVETRO.Web.Tests
         }
 
         [Fact]
-        public void DownloadFile_WithUserAndPassword_UsesBasicAuthentication()
+        public async System.Threading.Tasks.Task DownloadFile_WithUserAndPassword_UsesBasicAuthentication()
         {
             DownloadHelper.DownloadFile(server.Url + "private", Local("private.txt"), SameFileNameOption.Override, "ann", "pw");
             Assert.Equal("body of /private", File.ReadAllText(Local("private.txt")));
 
             Assert.ThrowsAny<WebException>(() => DownloadHelper.DownloadFile(server.Url + "private", Local("denied.txt"), SameFileNameOption.Override));
+
+            System.Threading.Tasks.Task other = System.Threading.Tasks.Task.Run(() => DownloadHelper.DownloadFile(server.Url + "slow", Local("slow.txt"), SameFileNameOption.Override));
+            slowStarted.WaitOne(5000);
+            DownloadHelper.DownloadFile(server.Url + "private", Local("both.txt"), SameFileNameOption.Override, "ann", "pw");
+            await other;
+            Assert.Equal("body of /private", File.ReadAllText(Local("both.txt")));
+            Assert.Equal("body of /slow", File.ReadAllText(Local("slow.txt")));
         }
     }
 }

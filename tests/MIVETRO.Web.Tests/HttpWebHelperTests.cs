@@ -17,6 +17,7 @@ namespace MIVETRO.Web.Tests
 
             Assert.Equal("utf-8", HttpWebHelper.GetEncoding("text/html; charset=utf-8", page).WebName);
             Assert.Equal("gb2312", HttpWebHelper.GetEncoding("text/html", page).WebName);
+            Assert.Equal("gb2312", HttpWebHelper.GetEncoding(null, Encoding.ASCII.GetBytes("<meta charset=\"gb2312\">")).WebName);
             Assert.Same(Encoding.Default, HttpWebHelper.GetEncoding(null, Encoding.ASCII.GetBytes("<p>plain</p>")));
             Assert.Same(Encoding.Default, HttpWebHelper.GetEncoding("text/html; charset=no-such-set", page));
 
@@ -64,6 +65,9 @@ namespace MIVETRO.Web.Tests
             Assert.Equal("1", cookies["a"].Value);
             Assert.Equal("x%2Cy", cookies["b"].Value);
             Assert.Equal("example.test", cookies["a"].Domain);
+
+            HttpWebHelper.AddCookieWithCookieHead(out cookies, "a=1; path=/x, b=2; expires=Thu, 01-Jan-2027 00:00:00 GMT, c=3; domain=d.test, e=5", "example.test");
+            Assert.Equal(new[] { "1", "2", "3", "5" }, new[] { cookies["a"].Value, cookies["b"].Value, cookies["c"].Value, cookies["e"].Value });
 
             HttpWebHelper.AddCookieWithCookieHead(out cookies, null, "example.test");
             Assert.Null(cookies);

@@ -31,7 +31,7 @@ namespace MIVETRO.Web.Tests
         {
             using (TestServer server = new TestServer(c =>
             {
-                if (TestServer.ReadBody(c) == "user=ann&pwd=secret")
+                if (c.Request.ContentType == "application/x-www-form-urlencoded" && TestServer.ReadBody(c) == "user=ann&pwd=secret")
                 {
                     c.Response.AppendHeader("Set-Cookie", "sid=abc123; path=/");
                 }

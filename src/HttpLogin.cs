@@ -83,9 +83,9 @@ namespace MIVETRO.Web{
           string[] p;
           // Splitting the raw Set-Cookie header on ';' treats attributes such as path and expires
           // as pairs too; a segment keeps its leading space, a value containing '=' is dropped,
-          // and a later duplicate name overwrites the earlier one. With no Set-Cookie header this
-          // line throws.
-          foreach (string pp in myWebResponse.Headers["Set-Cookie"].Split(';'))
+          // and a later duplicate name overwrites the earlier one. With no Set-Cookie header the
+          // dictionary stays empty.
+          foreach (string pp in (myWebResponse.Headers["Set-Cookie"] ?? string.Empty).Split(';'))
           {
               p = pp.Split('=');
               if (p.Length == 2)
@@ -255,7 +255,6 @@ namespace MIVETRO.Web{
           byte[] PostData = new ASCIIEncoding().GetBytes(sPostData);
           
           string referer = "http://203.0.113.10/em";
-          // The referer argument is accepted by ResquestInit but never set on the request.
           HttpWebRequest webRequest = ResquestInit(url, referer);
 
 
@@ -297,6 +296,7 @@ namespace MIVETRO.Web{
 
           webRequest.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
 
+          webRequest.Referer = referer;
           webRequest.AllowAutoRedirect = true;
           webRequest.KeepAlive = false;
           webRequest.ReadWriteTimeout = 10000;
@@ -374,9 +374,10 @@ namespace MIVETRO.Web{
                           default:
                               string digit = Generic.GetText(PostData, Encoding.ASCII);
                               // The captured name runs to the next double quote, so a meta tag
-                              // like content="text/html; charset=utf-8" yields "utf-8". An unknown
+                              // like content="text/html; charset=utf-8" yields "utf-8", and a quote
+                              // opening the value, as in charset="utf-8", is passed over. An unknown
                               // name makes GetEncoding throw, which ends in the null return.
-                              Regex reg = new Regex(@"charset\b\s*=\s*(?<charset>[^""]*)");
+                              Regex reg = new Regex(@"charset\b\s*=\s*""?(?<charset>[^""]*)");
                               if (reg.IsMatch(digit))
                               {
                                   encoding = Encoding.GetEncoding(reg.Match(digit).Groups["charset"].Value);
@@ -393,7 +394,10 @@ namespace MIVETRO.Web{
                       return htmlContent;
                   }
                   else
+                  {
+                      rsp.Close();
                       return string.Empty;
+                  }
               }
               catch (Exception ex)
               {

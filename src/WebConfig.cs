@@ -43,8 +43,8 @@ namespace MIVETRO.Web
         }
 
         /// <summary>
-        /// Only int, bool and string-like types are handled. An int that fails to parse returns
-        /// default(T) (0), not defaultValue; defaultValue is used only when an exception is thrown.
+        /// Only int, bool and string-like types are handled. A missing key, or an int that fails to
+        /// parse, returns defaultValue, as does an exception.
         /// </summary>
         public static T GetValue<T>(string keyname, T defaultValue)
         {
@@ -62,17 +62,20 @@ namespace MIVETRO.Web
                 }
                 else if (dataType == typeof(Boolean))
                 {
-                    // Only the exact text "1" is true; "true", null or anything else is false.
-                    return (T)(object)(pvalue == "1");
+                    // Only the exact text "1" is true; "true" or anything else is false.
+                    if (pvalue != null)
+                    {
+                        return (T)(object)(pvalue == "1");
+                    }
                 }
-                else
+                else if (pvalue != null)
                 {
                     // For a type that is neither int, bool nor string, this cast throws and falls
                     // back to defaultValue.
                     return (T)(object)pvalue;
                 }
 
-                return default(T);
+                return defaultValue;
             }
             catch (Exception ex)
             {

@@ -61,7 +61,7 @@ namespace MIVETRO.Web.Helpers
             content = content.Replace("&ldquo;", "“");
             content = content.Replace("&rdquo;", "”");
             content = content.Replace("&middot;", "·");
-            content = content.Replace("&hellip;", "");
+            content = content.Replace("&hellip;", "…");
             content = content.Replace("&ldquo;", "…");
             content = content.Replace("&amp;", "&");
             content = content.Replace("&times;", "×");

@@ -55,6 +55,7 @@ namespace MIVETRO.Web.Tests
                     c.Response.AppendHeader("Set-Cookie", "sid=s42; path=/");
                     TestServer.Reply(c, "welcome");
                 }
+                else if (c.Request.Url.AbsolutePath == "/guest") TestServer.Reply(c, "welcome");
                 else
                 {
                     Cookie sid = c.Request.Cookies["sid"];
@@ -66,6 +67,8 @@ namespace MIVETRO.Web.Tests
                 CookieContainer cc = HttpLogin.GetCookieLogin(server.Url + "login", "user=ann&pwd=x", null, out cookies);
 
                 Assert.Equal("s42", cookies["sid"]);
+                Assert.NotNull(HttpLogin.GetCookieLogin(server.Url + "guest", "user=ann", null, out cookies));
+                Assert.Empty(cookies);
                 for (int i = 0; i < 3; i++)
                 {
                     Assert.Equal("页面 s42", HttpLogin.DownWebContent(cc, server.Url + "page"));
@@ -94,6 +97,9 @@ namespace MIVETRO.Web.Tests
                     case "/meta":
                         TestServer.Reply(c, "<meta content=\"text/html; charset=gbk\">流量", "text/html", gbk);
                         break;
+                    case "/meta5":
+                        TestServer.Reply(c, "<meta charset=\"gbk\">流量", "text/html", gbk);
+                        break;
                     case "/error":
                         c.Response.StatusCode = 500;
                         break;
@@ -114,6 +120,7 @@ namespace MIVETRO.Web.Tests
 
                 Assert.Equal("流量 8 q=1", HttpLogin.GetResponse(server.Url + "utf8", "q=1", cc));
                 Assert.EndsWith(">流量", HttpLogin.GetResponse(server.Url + "meta", "", cc));
+                Assert.EndsWith(">流量", HttpLogin.GetResponse(server.Url + "meta5", "", cc));
                 Assert.Equal("", HttpLogin.GetResponse(server.Url + "json", "", cc));
                 Assert.Null(HttpLogin.GetResponse(server.Url + "error", "", cc));
             }

@@ -20,6 +20,12 @@ namespace MIVETRO.Web.Tests
             Assert.Contains("key=\"enabled\" value=\"1\"", saved);
             WebConfig.SetValue("enabled", false);
             Assert.False(WebConfig.GetValue("enabled", true));
+
+            WebConfig.SetValue("word", "x");
+            Assert.Equal(5, WebConfig.GetValue("word", 5));
+            Assert.Equal(5, WebConfig.GetValue("no-such-key", 5));
+            Assert.True(WebConfig.GetValue("no-such-key", true));
+            Assert.Equal("none", WebConfig.GetValue("no-such-key", "none"));
         }
 
         [Fact]

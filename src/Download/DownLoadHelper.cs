@@ -445,7 +445,6 @@ namespace MIVETRO.Web.Download
             // Each call has its own WebClient, so concurrent calls keep their own credentials.
             WebClient webClient = new WebClient();
             //基本验证
-            webClient.Credentials = null;
             // Credentials are used only when both the user and the password are non-empty.
             if (!string.IsNullOrEmpty(userId) && !string.IsNullOrEmpty(pwd))
             {

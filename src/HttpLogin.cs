@@ -31,7 +31,6 @@ namespace MIVETRO.Web{
           formData = formData.Replace("/", "%2F");
           formData = formData.Replace("+", "%2B");
           byte[] f = System.Text.Encoding.UTF8.GetBytes(formData);
-          System.Text.Encoding.ASCII.GetString(f);
           HttpWebRequest myWebRequest;
           
           try
@@ -69,7 +68,7 @@ namespace MIVETRO.Web{
           try
           {
               myWebResponse = (HttpWebResponse)myWebRequest.GetResponse();
-              string s = new StreamReader(myWebResponse.GetResponseStream()).ReadToEnd();
+              new StreamReader(myWebResponse.GetResponseStream()).ReadToEnd();
           }
           catch
           {
@@ -216,12 +215,11 @@ namespace MIVETRO.Web{
               StreamReader readStream = new StreamReader(receiveStream, encode);
 
               Char[] read = new Char[256];
-              int count = readStream.Read(read, 0, 256);
+              int count = readStream.Read(read, 0, read.Length);
               while (count > 0)
               {
-                  String str = new String(read, 0, count);
-                  html += str;
-                  count = readStream.Read(read, 0, 256);
+                  html += new String(read, 0, count);
+                  count = readStream.Read(read, 0, read.Length);
               }                 
           }
           catch (Exception ex)
@@ -279,7 +277,7 @@ namespace MIVETRO.Web{
               rsp.Close();
 
           }
-          catch (Exception ex)
+          catch (Exception)
           {
 
           }
@@ -347,8 +345,6 @@ namespace MIVETRO.Web{
                   // string, and errors give null.
                   if (rsp.ContentType.Contains("text/html"))
                   {
-                      
-                      Stream ReceiveStream = rsp.GetResponseStream();
 
                       // The whole body is buffered first so it can be scanned for a charset and
                       // then decoded again.
@@ -372,15 +368,15 @@ namespace MIVETRO.Web{
                               encoding = Encoding.GetEncoding("big5-hkscs");
                               break;
                           default:
-                              string digit = Generic.GetText(PostData, Encoding.ASCII);
+                              string text = Generic.GetText(PostData, Encoding.ASCII);
                               // The captured name runs to the next double quote, so a meta tag
                               // like content="text/html; charset=utf-8" yields "utf-8", and a quote
                               // opening the value, as in charset="utf-8", is passed over. An unknown
                               // name makes GetEncoding throw, which ends in the null return.
                               Regex reg = new Regex(@"charset\b\s*=\s*""?(?<charset>[^""]*)");
-                              if (reg.IsMatch(digit))
+                              if (reg.IsMatch(text))
                               {
-                                  encoding = Encoding.GetEncoding(reg.Match(digit).Groups["charset"].Value);
+                                  encoding = Encoding.GetEncoding(reg.Match(text).Groups["charset"].Value);
                               }
                               else
                               {
@@ -389,9 +385,7 @@ namespace MIVETRO.Web{
                               break;
                       }
 
-                      string htmlContent = Generic.GetText(PostData, encoding);
-                    
-                      return htmlContent;
+                      return Generic.GetText(PostData, encoding);
                   }
                   else
                   {

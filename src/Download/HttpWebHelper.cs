@@ -24,10 +24,10 @@ namespace MIVETRO.Web.Download
             // Reads the non-public InnerCollection through reflection and writes the value
             // straight into it, so the public header setters are not used. If the property is not
             // found, the call does nothing.
-            PropertyInfo porpertyInfo = typeof(WebHeaderCollection).GetProperty("InnerCollection", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (porpertyInfo != null)
+            PropertyInfo propertyInfo = typeof(WebHeaderCollection).GetProperty("InnerCollection", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (propertyInfo != null)
             {
-                object obj = porpertyInfo.GetValue(header, null);
+                object obj = propertyInfo.GetValue(header, null);
                 (obj as NameValueCollection)[name] = value;
             }
         }
@@ -39,7 +39,7 @@ namespace MIVETRO.Web.Download
         /// </summary>
         public static Encoding GetEncoding(string contentType, byte[] data)
         {
-            string chrset = null;
+            string charset = null;
             if (!string.IsNullOrEmpty(contentType))
             {
                 int index = contentType.ToLower().IndexOf("charset=");
@@ -47,10 +47,10 @@ namespace MIVETRO.Web.Download
                 {
                     // Everything after "charset=" is kept. "text/html; charset=utf-8" gives
                     // "utf-8".
-                    chrset = contentType.Substring(index + 8);
+                    charset = contentType.Substring(index + 8);
                 }
             }
-            if (string.IsNullOrEmpty(chrset))
+            if (string.IsNullOrEmpty(charset))
             {
                 // Decoding as ASCII keeps one char per byte, so offsets found in text line up with
                 // the bytes.
@@ -68,19 +68,19 @@ namespace MIVETRO.Web.Download
                         if (i != -1)
                         {
                             int j = index + 8;
-                            chrset = text.Substring(j, i - j + 1);
+                            charset = text.Substring(j, i - j + 1);
                             char[] charArray = new char[] { '>', '"', '\'' };
-                            chrset = chrset.Trim(charArray);
+                            charset = charset.Trim(charArray);
                         }
                     }
                 }
             }
             Encoding defaultEncoding = Encoding.Default;
-            if (chrset != null)
+            if (charset != null)
             {
                 try
                 {
-                    defaultEncoding = Encoding.GetEncoding(chrset);
+                    defaultEncoding = Encoding.GetEncoding(charset);
                 }
                 catch
                 {
@@ -140,10 +140,9 @@ namespace MIVETRO.Web.Download
             try
             {
                 Stream stream;
-                string contentEncoding = hres.ContentEncoding;
                 // Exact, case-sensitive match on Content-Encoding. Any other value is read as
                 // plain bytes.
-                switch (contentEncoding)
+                switch (hres.ContentEncoding)
                 {
                     case "gzip":
                         stream = new GZipStream(hres.GetResponseStream(), CompressionMode.Decompress);
@@ -208,7 +207,7 @@ namespace MIVETRO.Web.Download
         /// <summary>
         /// Any value other than Get or Post is sent as GET.
         /// </summary>
-        private static string Get(REQMethod method)
+        private static string GetMethodName(REQMethod method)
         {
             if (method == REQMethod.Get)
             {
@@ -231,7 +230,7 @@ namespace MIVETRO.Web.Download
             }
 
             HttpWebRequest hreq = WebRequest.Create(url) as HttpWebRequest;
-            hreq.Method = Get(method);
+            hreq.Method = GetMethodName(method);
             hreq.Timeout = 60000;//1min
             hreq.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
             // gzip and deflate are advertised, so bodies must be read through GetContent to be
@@ -414,8 +413,7 @@ namespace MIVETRO.Web.Download
 
         public static HttpWebResponse GetWebResponse(HttpWebRequest request, Dictionary<string, string> pars)
         {
-            string requstPars = GetRequestPars(pars);
-            return GetWebResponse(request, requstPars);
+            return GetWebResponse(request, GetRequestPars(pars));
         }
 
         /// <summary>
@@ -538,7 +536,7 @@ namespace MIVETRO.Web.Download
 
         public static CookieCollection GetLogInSuccessCookies(string loginUrl, string method, Dictionary<string, string> loginKeys)
         {
-            CookieCollection requireCookeis = null;
+            CookieCollection requireCookies = null;
             HttpWebRequest login_request = null;
             StringBuilder sb = new StringBuilder();
 
@@ -578,10 +576,10 @@ namespace MIVETRO.Web.Download
             // Without a container the framework parses no Set-Cookie into Cookies.
             login_request.CookieContainer = new CookieContainer();
             HttpWebResponse login_response = login_request.GetResponse() as HttpWebResponse;
-            requireCookeis = login_response.Cookies;
+            requireCookies = login_response.Cookies;
             login_response.Close();
 
-            return requireCookeis;
+            return requireCookies;
         }
 
         /// <summary>
@@ -625,7 +623,7 @@ namespace MIVETRO.Web.Download
         internal static string GetCookie_test(string url)
         {
             // The URL passes through string.Format, so a '{' or '}' in it throws FormatException.
-            string strUrl = string.Format(@url);
+            string strUrl = string.Format(url);
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(strUrl);
             req.Method = "GET";
             req.Headers.Set("Accept-Language", "zh-cn");
@@ -683,8 +681,7 @@ namespace MIVETRO.Web.Download
                 // Sends the body without waiting for "100 Continue". This setting is on the
                 // ServicePoint, which is shared by requests to the same endpoint.
                 req.ServicePoint.Expect100Continue = false;
-                HttpRequestCachePolicy cachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
-                req.CachePolicy = cachePolicy;
+                req.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 try
                 {
                     //发送请求
@@ -762,15 +759,14 @@ namespace MIVETRO.Web.Download
         /// </summary>
         public static byte[] GetBytes(HttpWebResponse res)
         {
-            long ContentLength = res.ContentLength;
             MemoryStream ms = new MemoryStream();
             byte[] Buffer = new byte[256];
             Stream st = res.GetResponseStream();
-            int NowPos = st.Read(Buffer, 0, Buffer.Length);
-            while (NowPos > 0)
+            int count = st.Read(Buffer, 0, Buffer.Length);
+            while (count > 0)
             {
-                ms.Write(Buffer, 0, NowPos);
-                NowPos = st.Read(Buffer, 0, Buffer.Length);
+                ms.Write(Buffer, 0, count);
+                count = st.Read(Buffer, 0, Buffer.Length);
             }
             st.Close();
             return ms.ToArray();

@@ -101,10 +101,9 @@ namespace MIVETRO.Web
             {
                 // The file is the current AppDomain's config (web.config under ASP.NET), so saving
                 // it can restart a web application.
-                string appFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
                 ExeConfigurationFileMap map = new ExeConfigurationFileMap();
                 //Set the configFile location for the ExeConfigurationFileMap instance
-                map.ExeConfigFilename = appFile;
+                map.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
                 Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
                 AppSettingsSection appSection = (AppSettingsSection)config.GetSection("appSettings");
                 // Remove then Add replaces an existing key and creates a missing one.

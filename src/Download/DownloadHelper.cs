@@ -465,11 +465,11 @@ namespace MIVETRO.Web.Download
                 // With Leave, an existing file is kept and nothing is downloaded.
                 return;
             }
-            if ((exist && sameFileNameOption == SameFileNameOption.AutoReName))
+            if (exist && sameFileNameOption == SameFileNameOption.AutoReName)
             {
                 string downLoadDirectory = System.IO.Path.GetDirectoryName(localUrl);//文件下载目录
                 string localfilePrefix = Path.GetFileNameWithoutExtension(localUrl);
-                string localfileExtension = Path.GetExtension(localUrl); ;
+                string localfileExtension = Path.GetExtension(localUrl);
                 // Counts files matching prefix*extension, including the original, earlier numbered
                 // copies and any other name that starts with the prefix. For example, with a.txt
                 // alone the count is 1, giving a(1).txt; with a.txt and a(1).txt it is 2, giving
